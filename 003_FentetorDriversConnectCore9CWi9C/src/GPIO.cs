@@ -177,8 +177,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360 {
 
 	#region Public Methods
 		/// <summary>
-		/// Checks that PinValue is 0 or 1, but uiValue is set to 0 again before sending, so the
-		/// configured level always goes out as 0.
+		/// Checks that PinValue is 0 or 1 and sends it as the configured level.
 		/// </summary>
 		private void ConfigIO (uint PinNumber, uint PinDirection, uint PinValue){
 
@@ -214,7 +213,6 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360 {
 
 			gpioM.bBlock = false;
 			gpioM.uiFlags = 0;
-			gpioM.uiValue = 0;
 
 			//Convert GPIOMessageNS9XXX to byte[]
 			byte[] InBuff = ConvertGpioMtoBuffer(gpioM);

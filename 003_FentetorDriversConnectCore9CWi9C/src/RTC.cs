@@ -322,8 +322,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
         /// </summary>
         private bool CheckTime(SystemTimeStruct sts)
         {
-            // An hour of 24 passes this check.
-            if (sts.Hour < 0 || sts.Hour > 24)
+            if (sts.Hour < 0 || sts.Hour > 23)
                 return false;
 
             if (sts.Minute < 0 || sts.Minute > 59)
