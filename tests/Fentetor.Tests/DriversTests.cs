@@ -12,12 +12,12 @@ using Irq = Fentetor.Drivers.GPIO.IrqValue;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The ConnectCore 9C drivers (DR-1 to DR-6) on the stubs/coredll board stand-in.
-public class DriversTests
+// The stubs/coredll board's pin state file, shared by every test of the run.
+public static class Board
 {
     static readonly string State = Path.Combine(Path.GetTempPath(), "board-state-" + Guid.NewGuid().ToString("N"));
 
-    static DriversTests()
+    static Board()
     {
         Environment.SetEnvironmentVariable("BOARD_STATE", State);
     }
@@ -28,9 +28,23 @@ public class DriversTests
         File.AppendAllText(State, pin + " " + (int)level + "\n");
     }
 
-    public static string Board()
+    public static string Text()
     {
         return File.Exists(State) ? File.ReadAllText(State) : "";
+    }
+}
+
+// The ConnectCore 9C drivers (DR-1 to DR-6) on the stubs/coredll board stand-in.
+public class DriversTests
+{
+    static DriversTests()
+    {
+        Board.Text();
+    }
+
+    static void Press(uint pin, Level level)
+    {
+        Board.Press(pin, level);
     }
 
     [Fact]
@@ -39,10 +53,10 @@ public class DriversTests
         GPIO led = new GPIO(10, Direction.Output, Level.High);
         Assert.Equal(Direction.Output, led.Direction);
         Assert.Equal(Level.High, led.Value);
-        Assert.Contains("10 1\n", Board());
+        Assert.Contains("10 1\n", Board.Text());
         led.Value = Level.Low;
         Assert.Equal(Level.Low, led.Value);
-        Assert.Contains("10 0\n", Board());
+        Assert.Contains("10 0\n", Board.Text());
     }
 
     [Fact]
