@@ -12,7 +12,7 @@ using System.Threading;
 
 namespace Target_Admin
 {
-    public class TADialog : System.Windows.Forms.Form
+    public partial class TADialog : System.Windows.Forms.Form
     {
         #region Controls Definition
         private System.ComponentModel.IContainer components;
@@ -972,6 +972,10 @@ namespace Target_Admin
             //
             InitializeComponent();
 
+            // Paths must be known before the resource lists load from devicesdir and before
+            // listconfigs touches the disk.
+            get_configs_path();
+
             // A failed resource load leaves the combo boxes empty. The dialog still opens.
             try
             {
@@ -982,9 +986,8 @@ namespace Target_Admin
                 MessageBox.Show("Couldn't load the resources file.", "Load Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
-            // Paths must be known before listconfigs touches the disk. The resource lists must
-            // already be loaded so that initializedefault can select combo items.
-            get_configs_path();
+            // The resource lists must already be loaded so that initializedefault can select
+            // combo items.
             listconfigs();
             // Starts tracking from the selection that listconfigs left in place.
             this.currentind = this.LBConfigs.SelectedIndex;
@@ -1166,6 +1169,9 @@ namespace Target_Admin
         /// <param name="e"></param>
         private void LBConfigs_SelectedIndexChanged(object sender, System.EventArgs e)
         {
+            // Mono's ListBox raises this event when SelectionMode turns None and the selection is
+            // cleared; Windows Forms does not, and the code below assumes a selection.
+            if (this.LBConfigs.SelectedIndex == -1) return;
             check_errors();
             //Sender have a selected index and there have been a change
             //to the configuration, so we ask the current one if save it before change.
@@ -2214,10 +2220,8 @@ namespace Target_Admin
             base_names = XmlLib.listitems("baseboards.xml", "name");
             base_descs = XmlLib.listitems("baseboards.xml", "desc");
             CPU_Files = XmlLib.listitems("processors.xml", "file");
-            // Module_Files and Board_Files are filled from the "name" field, while CPU_Files comes
-            // from the "file" field.
-            Module_Files = XmlLib.listitems("modules.xml", "name");
-            Board_Files = XmlLib.listitems("baseboards.xml", "name");
+            Module_Files = XmlLib.listitems("modules.xml", "file");
+            Board_Files = XmlLib.listitems("baseboards.xml", "file");
 
             // Update comboboxes
             for (int i = 0; i < processor_names.Length; i++)
