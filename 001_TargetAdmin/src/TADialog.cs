@@ -1084,8 +1084,9 @@ namespace Target_Admin
             foreach (FileInfo fi in di.GetFiles(searchstr))
             {
                 // Drops the 4-character ".xml" extension so the list shows bare profile names.
-                // Files come in whatever order GetFiles returns.
-                this.LBConfigs.Items.Insert(this.LBConfigs.Items.Count, fi.ToString().Remove((fi.ToString().Length-4),4));
+                // Files come in whatever order GetFiles returns. Name, since Mono's ToString of a
+                // listed file gives the whole path where Windows Forms' .NET gives the name.
+                this.LBConfigs.Items.Insert(this.LBConfigs.Items.Count, fi.Name.Remove((fi.Name.Length-4),4));
             }
             // An empty folder gets one unsaved "New Configuration" entry, so the list is never
             // empty.
@@ -1189,18 +1190,18 @@ namespace Target_Admin
                         {
                             case DialogResult.Yes:
                                 // Choosing Yes with validation errors does not save; the selection
-                                // jumps back to oldind instead.
+                                // jumps back to the entry the user left (indselect) instead.
                                 if (this.error)
                                 {
                                     MessageBox.Show(this.TBErrors.Text, "Configuration Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                                    this.LBConfigs.SelectedIndex = this.oldind;
+                                    this.LBConfigs.SelectedIndex = this.indselect;
                                 }
                                 else
                                 {
                                     // Saves under the edited name into the slot the user left
-                                    // (oldind), not the newly clicked one. The new item's text is
+                                    // (indselect), not the newly clicked one. The new item's text is
                                     // passed so it can be reselected afterwards.
-                                    save_config(TBName.Text, oldind, LBConfigs.Items[LBConfigs.SelectedIndex].ToString());
+                                    save_config(TBName.Text, indselect, LBConfigs.Items[LBConfigs.SelectedIndex].ToString());
                                     confchanged = false;
                                 }
                                 break;

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -12,34 +11,12 @@ using Irq = Fentetor.Drivers.GPIO.IrqValue;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The stubs/coredll board's pin state file, shared by every test of the run.
-public static class Board
-{
-    static readonly string State = Path.Combine(Path.GetTempPath(), "board-state-" + Guid.NewGuid().ToString("N"));
-
-    static Board()
-    {
-        Environment.SetEnvironmentVariable("BOARD_STATE", State);
-    }
-
-    // Sets the level seen on an input pin, as a board button would.
-    public static void Press(uint pin, Level level)
-    {
-        File.AppendAllText(State, pin + " " + (int)level + "\n");
-    }
-
-    public static string Text()
-    {
-        return File.Exists(State) ? File.ReadAllText(State) : "";
-    }
-}
-
 // The ConnectCore 9C drivers (DR-1 to DR-6) on the stubs/coredll board stand-in.
 public class DriversTests
 {
     static DriversTests()
     {
-        Board.Text();
+        Machine.Init();
     }
 
     static void Press(uint pin, Level level)

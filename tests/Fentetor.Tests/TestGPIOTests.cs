@@ -14,21 +14,15 @@ public class TestGPIOTests
     // Pins of Led1, Led2, Button1 and Button2 as port * 32 + pin.
     const uint MX51_LED1 = 74, MX51_BUTTON1 = 70;
 
-    static TestGPIOTests()
-    {
-        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH",
-            Path.Combine(Path.GetTempPath(), "registry-" + Guid.NewGuid().ToString("N")));
-    }
-
     static void Model(string name)
     {
+        Machine.Init();
         Registry.LocalMachine.CreateSubKey("System\\Module").SetValue("Shortname", name);
     }
 
     static void Pump()
     {
-        for (DateTime end = DateTime.Now.AddMilliseconds(150); DateTime.Now < end; Thread.Sleep(5))
-            Application.DoEvents();
+        Ui.Pump();
     }
 
     static bool Visible(Form form, string picture)
@@ -38,8 +32,7 @@ public class TestGPIOTests
 
     static void Mouse(Form form, string picture, string handler)
     {
-        typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
-            .Invoke(form.Controls[picture], new object[] { new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0) });
+        Ui.Raise(form.Controls[picture], handler, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
         Pump();
     }
 
@@ -80,24 +73,13 @@ public class TestGPIOTests
     public void AnotherModelIsNotSupported()
     {
         Model("CCXMX99");
-        string shown = null;
-        System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-        closer.Tick += (s, e) =>
+        GPIO_Main form;
+        using (Modals modals = new Modals())
         {
-            foreach (Form open in Application.OpenForms)
-                if (!(open is GPIO_Main))
-                {
-                    shown = open.GetType().Name;
-                    open.Close();
-                    closer.Stop();
-                    return;
-                }
-        };
-        closer.Start();
-        GPIO_Main form = new GPIO_Main();
-        closer.Dispose();
-        Assert.NotNull(shown);
-        Assert.Null(typeof(GPIO_Main).GetField("Led1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+            form = new GPIO_Main();
+            Assert.Equal(new[] { "Platform not supported" }, modals.Messages);
+        }
+        Assert.Null(Ui.Field<object>(form, "Led1"));
     }
 
     [Fact]
