@@ -105,6 +105,8 @@ namespace Device_Discovery
           iter = command_bars["MenuBar"];
           iter_ctl = iter.Controls[culture_name];
           command_bar_popup = (CommandBarPopup)iter_ctl;
+          menu_command_bar = iter;
+          tools_command_bar = command_bar_popup.CommandBar;
 
           try
           {
@@ -159,8 +161,8 @@ namespace Device_Discovery
               }
               catch
               {
-                  std_cmd_bar_ctl = (CommandBarControl)tools_command_bar.Parent;
-                  position = std_cmd_bar_ctl.Index + 1;
+                  CommandBarControl tools_ctl = (CommandBarControl)tools_command_bar.Parent;
+                  position = tools_ctl.Index + 1;
                   temporary_command_bar_popup = (CommandBarPopup)
                       (menu_command_bar.Controls.Add(
                       MsoControlType.msoControlPopup,

@@ -315,7 +315,7 @@ namespace Device_Discovery
                 Device device = (Device)lvItem.Tag;
 
                 //Restart dialog
-                Restart restart = new Restart(device, pass_list);
+                NetConfigRestart restart = new NetConfigRestart(device, pass_list);
                 DialogResult r = restart.ShowDialog();
 
                 if (r == DialogResult.OK)

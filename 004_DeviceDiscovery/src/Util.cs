@@ -328,7 +328,7 @@ namespace Device_Discovery
          */
         public static string getIdFromImei(string imei)
         {
-            string result = "00000000-00000000-0" + imei.Substring(0, 7) + "-" + imei.Substring(8);
+            string result = "00000000-00000000-0" + imei.Substring(0, 7) + "-" + imei.Substring(7);
             return result;
         }
 
