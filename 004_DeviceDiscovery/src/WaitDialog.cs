@@ -26,6 +26,9 @@ namespace Device_Discovery
             this.ShowInTaskbar = false;
             this.StartPosition = FormStartPosition.CenterParent;
             this.FormClosing += new FormClosingEventHandler(WaitDialog_FormClosing);
+            // The handle is made on the creating thread, so a worker that finishes before
+            // ShowDialog sees InvokeRequired and its close request waits for the dialog's loop.
+            this.CreateHandle();
         }
 
         public void setCanClose(bool value)

@@ -28,6 +28,20 @@ public static class Machine
     public static void Init()
     {
     }
+
+    // A fresh install folder (the JumpStart Kit's JSKDir in the registry) with the hardware lists.
+    public static string NewInstall()
+    {
+        string jsk = Path.Combine(Root, "jsk-" + Guid.NewGuid().ToString("N"));
+        string devices = Path.Combine(jsk, "Resources", "Devices");
+        Directory.CreateDirectory(devices);
+        foreach (string list in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Devices")))
+            File.Copy(list, Path.Combine(devices, Path.GetFileName(list)));
+        Microsoft.Win32.Registry.LocalMachine
+            .CreateSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0")
+            .SetValue("JSKDir", jsk);
+        return jsk;
+    }
 }
 
 // The stubs/coredll board's pin state file.
@@ -76,14 +90,15 @@ public static class Ui
 }
 
 // Answers the modal windows that open while it lives: a message box with the next button caption
-// of the answers given (OK when none is left), any other modal window with Act.
+// of the answers given (OK when none is left); any other modal window is handed to Act at each tick
+// until Act returns true.
 public sealed class Modals : IDisposable
 {
     readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
     readonly Queue<string> answers;
     readonly HashSet<Form> seen = new HashSet<Form>();
     public readonly List<string> Messages = new List<string>();
-    public Action<Form> Act = form => form.Close();
+    public Func<Form, bool> Act = form => { form.Close(); return true; };
 
     public Modals(params string[] answers)
     {
@@ -104,7 +119,9 @@ public sealed class Modals : IDisposable
                 form.Controls.OfType<Button>().First(b => b.Text == answer).PerformClick();
             }
             else
-                Act(form);
+                // Acts from the window's own queue, not from this timer, which does not tick
+                // again while a handler of its runs a nested modal window.
+                form.BeginInvoke((Action)(() => { if (!Act(form)) seen.Remove(form); }));
         }
     }
 

@@ -23,13 +23,7 @@ public class TargetAdminTests
     public TargetAdminTests()
     {
         Machine.Init();
-        string jsk = Path.Combine(Machine.Root, "jsk-" + Guid.NewGuid().ToString("N"));
-        string devices = Path.Combine(jsk, "Resources", "Devices");
-        Directory.CreateDirectory(devices);
-        foreach (string list in Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "Devices")))
-            File.Copy(list, Path.Combine(devices, Path.GetFileName(list)));
-        Registry.LocalMachine.CreateSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0")
-            .SetValue("JSKDir", jsk);
+        string jsk = Machine.NewInstall();
         Registry.LocalMachine.DeleteSubKeyTree(@"Software\Fentetor\VSAdd-ins", false);
         configs = Path.Combine(jsk, "Add-ins", "Remote_Configurations");
     }
@@ -142,7 +136,7 @@ public class TargetAdminTests
         string opened = null;
         using (Modals modals = new Modals())
         {
-            modals.Act = form => { opened = form.Text + ": " + string.Join(", ", Items((TADialog)form)); form.Close(); };
+            modals.Act = form => { opened = form.Text + ": " + string.Join(", ", Items((TADialog)form)); form.Close(); return true; };
             target.Exec(Command, vsCommandExecOption.vsCommandExecOptionDoDefault, ref varIn, ref varOut, ref handled);
         }
         Assert.True(handled);
@@ -409,7 +403,7 @@ public class TargetAdminTests
             C<FolderBrowserDialog>(dialog, "folderBrowserDialog2").SelectedPath = @"C:\Download";
             using (Modals modals = new Modals())
             {
-                modals.Act = form => form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                modals.Act = form => { form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick(); return true; };
                 Ui.Click(dialog, "BBrwoseUpload");
                 Ui.Click(dialog, "BBrowseDownload");
             }
