@@ -35,7 +35,8 @@ sealed class Lan : IDisposable
         if (NetworkInterface.GetAllNetworkInterfaces().Any(n => n.NetworkInterfaceType != NetworkInterfaceType.Loopback
                 && n.OperationalStatus == OperationalStatus.Up))
             throw new InvalidOperationException("The LAN tests run only in the network namespace of tests/run");
-        Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost -addext subjectAltName=DNS:localhost -keyout " + Key + " -out " + Cert);
+        // A subject of its own, so that no certificate trusted by an earlier run stands for its issuer.
+        Run("openssl", "req -x509 -newkey rsa:2048 -nodes -days 2 -subj /CN=localhost/O=" + Path.GetFileName(Machine.Root) + " -addext subjectAltName=DNS:localhost -keyout " + Key + " -out " + Cert);
         Run("cert-sync", "--user " + Cert);
     }
 
@@ -142,10 +143,15 @@ public class DeviceDiscoveryTests : IDisposable
         return C<Label>(window, "lbDeviceInfo").Text;
     }
 
-    // Acts once on each dialog of a type, by the dialog's type name.
-    static Func<Form, bool> Dialogs(Dictionary<string, Func<Form, bool>> acts)
+    // Acts on each dialog by its type name, noting the names in opened.
+    static Func<Form, bool> Dialogs(Dictionary<string, Func<Form, bool>> acts, List<string> opened = null)
     {
-        return form => acts.ContainsKey(form.GetType().Name) ? acts[form.GetType().Name](form) : form is WaitDialog;
+        return form =>
+        {
+            if (opened != null)
+                opened.Add(form.GetType().Name);
+            return acts.ContainsKey(form.GetType().Name) ? acts[form.GetType().Name](form) : form is WaitDialog;
+        };
     }
 
     static bool Password(Form window, string password)
@@ -230,15 +236,11 @@ public class DeviceDiscoveryTests : IDisposable
         using (Modals modals = new Modals())
         {
             List<string> opened = new List<string>();
-            modals.Act = form =>
+            modals.Act = Dialogs(new Dictionary<string, Func<Form, bool>>
             {
-                opened.Add(form.GetType().Name);
-                return Dialogs(new Dictionary<string, Func<Form, bool>>
-                {
-                    { "NetConfig", f => { C<RadioButton>(f, "rbAutomatically").Checked = true; return Ok(f); } },
-                    { "NetConfigRestart", Ok },
-                })(form);
-            };
+                { "NetConfig", f => { C<RadioButton>(f, "rbAutomatically").Checked = true; return Ok(f); } },
+                { "NetConfigRestart", Ok },
+            }, opened);
             Select(window, LabBoard);
             Ui.Click(window, "btConfigure");
             Assert.DoesNotContain("Password_window", opened);
@@ -281,15 +283,11 @@ public class DeviceDiscoveryTests : IDisposable
         using (Modals modals = new Modals())
         {
             List<string> opened = new List<string>();
-            modals.Act = form =>
+            modals.Act = Dialogs(new Dictionary<string, Func<Form, bool>>
             {
-                opened.Add(form.GetType().Name);
-                return Dialogs(new Dictionary<string, Func<Form, bool>>
-                {
-                    { "NetConfigRestart", Ok },
-                    { "Password_window", f => Password(f, "secret42") },
-                })(form);
-            };
+                { "NetConfigRestart", Ok },
+                { "Password_window", f => Password(f, "secret42") },
+            }, opened);
             Ui.Click(window, "btRestart");
             Assert.Equal(new[] { "There is no device selected" }, modals.Messages);
             Select(window, LabBoard);
@@ -321,9 +319,9 @@ public class DeviceDiscoveryTests : IDisposable
             });
             Select(window, LabBoard);
             Ui.Click(window, "btRegister");
-            Ui.Pump();
+            Ui.PumpUntil(() => modals.Messages.Count == 1);
             Ui.Click(window, "btRegister");
-            Ui.Pump();
+            Ui.PumpUntil(() => modals.Messages.Count == 2);
             Assert.Equal(new[] { "Device was successfully registered to iFentetor.",
                 "Couldn't complete the operation.\nError 400: Specified device is already registered." }, modals.Messages);
             Assert.Contains("registered 00000000-00000000-00409DFF-FF312A10 to dev", lan.Log);
@@ -372,7 +370,7 @@ public class DeviceDiscoveryTests : IDisposable
             C<RadioButton>(register, choice).Checked = true;
             C<TextBox>(register, box).Text = value;
             Ui.Click(register, "btRegister");
-            Ui.Pump();
+            Ui.PumpUntil(() => modals.Messages.Count > 0);
             return modals.Messages.Single();
         }
     }

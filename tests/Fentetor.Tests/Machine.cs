@@ -71,6 +71,13 @@ public static class Ui
             Application.DoEvents();
     }
 
+    // Pumps until done says so, ten seconds at most.
+    public static void PumpUntil(Func<bool> done)
+    {
+        for (DateTime end = DateTime.Now.AddSeconds(10); !done() && DateTime.Now < end; )
+            Pump(20);
+    }
+
     public static T Field<T>(object owner, string name)
     {
         return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
