@@ -209,8 +209,6 @@ namespace VisualStudio
 
         internal readonly List<Bar> All = new List<Bar>();
 
-        public int Count { get { return All.Count; } }
-
         public Bar get_Item(object Index)
         {
             Bar bar = All.FirstOrDefault(b => b.Name.Equals(Index));

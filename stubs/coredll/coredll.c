@@ -35,7 +35,7 @@ static struct { int dev; int port; } handles[MAX_HANDLES];
 #define DCB_MAX 128
 static struct spi_port {
 	int open;
-	uint32_t clock_mode, bit_order, cs_pol, cs_enabled;
+	uint32_t clock_mode, bit_order, cs_pol;
 	unsigned char dcb[DCB_MAX];
 	unsigned char timeouts[20];
 } spi[SPI_PORTS];
@@ -264,21 +264,15 @@ static BOOL spi_ioctl(struct spi_port *p, DWORD func, unsigned char *in, DWORD n
 		*returned = 4;
 		return TRUE;
 	}
-	switch (func) {
-	case 2054: /* IOCTL_SERIAL_SPI_TRANSFER: what goes out comes back */
-		if (nin && !in || nout && !out)
-			return FALSE;
-		if (nout > nin)
-			nout = nin;
-		memmove(out, in, nout);
-		*returned = nout;
-		return TRUE;
-	case 2055: /* IOCTL_SERIAL_CS_DISABLE */
-	case 2056: /* IOCTL_SERIAL_CS_ENABLE */
-		p->cs_enabled = func == 2056;
-		return TRUE;
-	}
-	return FALSE;
+	if (func != 2054) /* IOCTL_SERIAL_SPI_TRANSFER: what goes out comes back */
+		return FALSE;
+	if (nin && !in || nout && !out)
+		return FALSE;
+	if (nout > nin)
+		nout = nin;
+	memmove(out, in, nout);
+	*returned = nout;
+	return TRUE;
 }
 
 BOOL DeviceIoControl(void *h, DWORD code, void *in, DWORD nin, void *out, DWORD nout, DWORD *returned, void *ov)
@@ -494,7 +488,7 @@ BOOL CeRunAppAtTime(const WCHAR *app, const SYSTEMTIME *at)
 /* ---- watchdog timers ---- */
 #define WATCHDOGS 16
 #define WATCHDOG_BASE 0x2000
-static struct { int used, started; DWORD period, wait, action; long long refreshed; } dogs[WATCHDOGS];
+static struct { int used, started; } dogs[WATCHDOGS];
 
 void *CreateWatchDogTimer(const WCHAR *name, DWORD period, DWORD wait, DWORD action, DWORD param, DWORD flags)
 {
@@ -505,9 +499,6 @@ void *CreateWatchDogTimer(const WCHAR *name, DWORD period, DWORD wait, DWORD act
 		if (!dogs[i].used) {
 			dogs[i].used = 1;
 			dogs[i].started = 0;
-			dogs[i].period = period;
-			dogs[i].wait = wait;
-			dogs[i].action = action;
 			return (void *)(intptr_t)(WATCHDOG_BASE + i);
 		}
 	return INVALID_HANDLE_VALUE;
@@ -525,7 +516,6 @@ BOOL StartWatchDogTimer(void *h, DWORD flags)
 	if (i < 0)
 		return FALSE;
 	dogs[i].started = 1;
-	dogs[i].refreshed = now_ms();
 	return TRUE;
 }
 
@@ -541,10 +531,7 @@ BOOL StopWatchDogTimer(void *h, DWORD flags)
 BOOL RefreshWatchDogTimer(void *h, DWORD flags)
 {
 	int i = dog_of(h);
-	if (i < 0 || !dogs[i].started)
-		return FALSE;
-	dogs[i].refreshed = now_ms();
-	return TRUE;
+	return i >= 0 && dogs[i].started;
 }
 
 /* ---- memory the board's 32-bit drivers can address ---- */

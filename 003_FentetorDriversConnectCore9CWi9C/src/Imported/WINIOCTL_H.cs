@@ -12,16 +12,11 @@ namespace Fentetor.Imported
     public enum MethodType : uint
     {
         METHOD_BUFFERED = 0,
-        METHOD_IN_DIRECT = 1,
-        METHOD_OUT_DIRECT = 2,
-        METHOD_NEITHER = 3,
     }
 
     public enum AccessType : uint
     {
         FILE_ANY_ACCESS = 0,
-        FILE_READ_ACCESS = 1,
-        FILE_WRITE_ACCESS = 2,
     }
 
     [Flags]
@@ -36,17 +31,11 @@ namespace Fentetor.Imported
     {
         Zero = 0,
         NONE = 0,
-        FILE_SHARE_READ = 1,
-        FILE_SHARE_WRITE = 2,
     }
 
     public enum CreationDisposition : uint
     {
-        CREATE_NEW = 1,
-        CREATE_ALWAYS = 2,
         OPEN_EXISTING = 3,
-        OPEN_ALWAYS = 4,
-        TRUNCATE_EXISTING = 5,
     }
 
     [Flags]
@@ -54,7 +43,6 @@ namespace Fentetor.Imported
     {
         Zero = 0,
         NONE = 0,
-        FILE_ATTRIBUTE_NORMAL = 0x80,
     }
 
     /// <summary>
