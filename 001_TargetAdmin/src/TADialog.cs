@@ -1085,7 +1085,7 @@ namespace Target_Admin
             {
                 // Drops the 4-character ".xml" extension so the list shows bare profile names.
                 // Files come in whatever order GetFiles returns. Name, since Mono's ToString of a
-                // listed file gives the whole path where Windows Forms' .NET gives the name.
+                // listed file gives the whole path where .NET Framework gives the name.
                 this.LBConfigs.Items.Insert(this.LBConfigs.Items.Count, fi.Name.Remove((fi.Name.Length-4),4));
             }
             // An empty folder gets one unsaved "New Configuration" entry, so the list is never
@@ -1847,6 +1847,7 @@ namespace Target_Admin
                                 // events for an index that no longer exists.
                                 this.LBConfigs.SelectionMode = SelectionMode.None;
                                 this.LBConfigs.Items.RemoveAt((int)0);
+                                this.indselect = -1; // the entry selected next is reloaded even at index 0
                             }
                         }
                         else //The file doesn't exists because is a new configuration, select it and remove it
@@ -1860,6 +1861,7 @@ namespace Target_Admin
                             {
                                 this.LBConfigs.SelectionMode = SelectionMode.None;
                                 this.LBConfigs.Items.RemoveAt((int)0);
+                                this.indselect = -1;
                             }
                         }
                         this.LBConfigs.SelectionMode = SelectionMode.One;

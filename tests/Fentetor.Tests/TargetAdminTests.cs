@@ -308,10 +308,13 @@ public class TargetAdminTests
         using (TADialog dialog = Open())
         {
             Save(dialog, "A", "10.0.0.1");
+            Ui.Click(dialog, "BNew");
+            Save(dialog, "B", "10.0.0.2");
+            Select(dialog, 0);
             Type(dialog, "TBIP", "10.0.0.9");
             using (Modals modals = new Modals("Cancel"))
             {
-                Ui.Click(dialog, "BNew");
+                Select(dialog, 1);
                 Assert.Equal(new[] { "Remote configuration 'A' has unsaved changes, do you want to save them?" }, modals.Messages);
             }
             Assert.Equal(0, C<ListBox>(dialog, "LBConfigs").SelectedIndex);
@@ -320,8 +323,9 @@ public class TargetAdminTests
             using (new Modals("Yes"))
                 Select(dialog, 1);
             Assert.Equal("10.0.0.9", Element("A", "General/IP"));
-            Assert.Equal(new[] { "A" + Current, "New Configuration 2" }, Items(dialog));
-            Assert.Equal("", C<TextBox>(dialog, "TBIP").Text);
+            Assert.Equal("10.0.0.2", Element("B", "General/IP"));
+            Assert.Equal(new[] { "A" + Current, "B" }, Items(dialog));
+            Assert.Equal("10.0.0.2", C<TextBox>(dialog, "TBIP").Text);
         }
     }
 
@@ -333,20 +337,30 @@ public class TargetAdminTests
             Save(dialog, "A", "10.0.0.1");
             Ui.Click(dialog, "BNew");
             Save(dialog, "B", "10.0.0.2");
+            Ui.Click(dialog, "BNew");
+            Save(dialog, "C", "10.0.0.3");
             using (Modals modals = new Modals("Yes"))
             {
                 Ui.Click(dialog, "BDelete");
                 Assert.Equal(new[] { "Are you sure you want to remove selected configuration?" }, modals.Messages);
             }
-            Assert.Equal(new[] { "A" + Current }, Items(dialog));
-            Assert.False(File.Exists(Path.Combine(configs, "B.xml")));
+            Assert.Equal(new[] { "A" + Current, "B" }, Items(dialog));
+            Assert.False(File.Exists(Path.Combine(configs, "C.xml")));
+
+            // The first entry goes: the one selected after it shows its own settings.
+            Ui.Click(dialog, "BDefault");
+            Select(dialog, 0);
+            using (new Modals("Yes"))
+                Ui.Click(dialog, "BDelete");
+            Assert.Equal(new[] { "B" + Current }, Items(dialog));
+            Assert.Equal("10.0.0.2", C<TextBox>(dialog, "TBIP").Text);
 
             using (Modals modals = new Modals())
             {
                 Ui.Click(dialog, "BDelete");
                 Assert.Equal(new[] { "You must set another configuration as 'Current' in order to remove this one." }, modals.Messages);
             }
-            Assert.True(File.Exists(Path.Combine(configs, "A.xml")));
+            Assert.True(File.Exists(Path.Combine(configs, "B.xml")));
         }
     }
 
