@@ -16,6 +16,8 @@ class Program
 
         GPIO_IOEXPANSOR pin = new GPIO_IOEXPANSOR(3, Base.GPIO.DirectionValue.Output, Base.GPIO.IoValue.High);
         Console.WriteLine("Expander pin 3: " + pin.Direction + ", " + pin.Value);
+        GPIO_IOEXPANSOR expanderInput = new GPIO_IOEXPANSOR(4, Base.GPIO.DirectionValue.Input);
+        Console.WriteLine("Expander pin 4 (input): " + expanderInput.Value);
 
         I2C i2c = new I2C();
         i2c.Chip = 0x20;

@@ -7,6 +7,7 @@
  * plus the clock, CeRunAppAtTime, the watchdog timers and LocalAlloc/LocalFree below 4 GB.
  * Pin levels are shared with the outside through the file named by BOARD_STATE, one "pin level"
  * line a pin: input pins are read from it (a missing pin reads High), output levels written to it.
+ * The expander's input pins 0 to 7 are lines 256 to 263 there, past the PIO pin numbers.
  */
 #define _GNU_SOURCE
 #include <stdint.h>
@@ -97,6 +98,8 @@ BOOL CloseHandle(void *h)
 
 /* ---- GPIO pins ---- */
 #define PINS 256
+#define EXPANDER_LINE PINS /* the state file's line of the IO expander's pin 0 */
+#define STATE_LINES (PINS + 8)
 enum { GPIO_UNCONFIG, GPIO_INPUT, GPIO_OUTPUT, GPIO_IRQ };
 #define FLAG_INTR_LEVEL 1 /* set: edge */
 #define FLAG_INTR_INVER 2 /* set: low / falling */
@@ -112,12 +115,12 @@ static void read_state(int *levels)
 	unsigned pin;
 	int level;
 	FILE *f;
-	for (pin = 0; pin < PINS; pin++)
+	for (pin = 0; pin < STATE_LINES; pin++)
 		levels[pin] = -1;
 	if (!path || !(f = fopen(path, "r")))
 		return;
 	while (fscanf(f, "%u %d", &pin, &level) == 2)
-		if (pin < PINS)
+		if (pin < STATE_LINES)
 			levels[pin] = level ? 1 : 0;
 	fclose(f);
 }
@@ -126,7 +129,7 @@ static void write_state(unsigned pin, uint32_t level)
 {
 	const char *path = getenv("BOARD_STATE");
 	char tmp[4096];
-	int levels[PINS];
+	int levels[STATE_LINES];
 	unsigned i;
 	FILE *f;
 	if (!path)
@@ -136,7 +139,7 @@ static void write_state(unsigned pin, uint32_t level)
 	snprintf(tmp, sizeof tmp, "%s.%d", path, (int)getpid());
 	if (!(f = fopen(tmp, "w")))
 		return;
-	for (i = 0; i < PINS; i++)
+	for (i = 0; i < STATE_LINES; i++)
 		if (levels[i] >= 0)
 			fprintf(f, "%u %d\n", i, levels[i]);
 	fclose(f);
@@ -145,7 +148,7 @@ static void write_state(unsigned pin, uint32_t level)
 
 static uint32_t pin_level(unsigned pin)
 {
-	int levels[PINS];
+	int levels[STATE_LINES];
 	if (pins[pin].mode == GPIO_OUTPUT)
 		return pins[pin].level;
 	read_state(levels);
@@ -209,11 +212,14 @@ static BOOL pio_ioctl(DWORD func, unsigned char *m, DWORD size)
 /* ---- I2C bus with the IO expander at 0x20 ---- */
 enum { REG_INPUT, REG_OUTPUT, REG_POL_INVERT, REG_CONFIG };
 static unsigned char expander[4] = { 0, 0xFF, 0x00, 0xFF }; /* all inputs at reset */
-static unsigned char expander_pins = 0xFF; /* levels outside on the input pins: pulled up */
 
 static unsigned char expander_input(void)
 {
-	unsigned char config = expander[REG_CONFIG];
+	unsigned char config = expander[REG_CONFIG], expander_pins = 0;
+	int levels[STATE_LINES], i;
+	read_state(levels);
+	for (i = 0; i < 8; i++) /* the levels outside on the input pins; one without a line is pulled up */
+		expander_pins |= (levels[EXPANDER_LINE + i] != 0) << i;
 	unsigned char inputs = (expander_pins ^ expander[REG_POL_INVERT]) & config;
 	return inputs | (expander[REG_OUTPUT] & ~config);
 }

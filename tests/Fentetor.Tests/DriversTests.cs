@@ -117,6 +117,11 @@ public class DriversTests
         Assert.Equal(Level.Low, input.Value);
         input.Invert = false;
         Assert.Equal(Level.High, input.Value);
+        Press(256 + 4, Level.Low);
+        Assert.Equal(Level.Low, input.Value);
+        Assert.True(input.Poll(Level.Low, 1, 0));
+        Press(256 + 4, Level.High);
+        Assert.Equal(Level.High, input.Value);
         Assert.Throws<Exception>(() => input.Wait());
     }
 
@@ -178,7 +183,7 @@ public class DriversTests
     public void RtcRejectsTimesOutOfRange()
     {
         RTC rtc = new RTC();
-        Assert.Throws<Exception>(() => rtc.SystemTime = Time(2031, 24));
+        Assert.Equal("[RTC]Invalid SystemTime structure", Assert.Throws<Exception>(() => rtc.SystemTime = Time(2031, 24)).Message);
         Assert.Throws<Exception>(() => rtc.LocalTime = Time(1999, 8));
         Assert.Throws<Exception>(() => rtc.Alarm("app.exe", Time(2031, -1)));
         Base.RTC.SystemTimeStruct february = Time(2031, 8);
