@@ -92,9 +92,9 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360 {
 				if(!I2CFunctions.Write(ref buff, 1))
 					throw new Exception("[GPIO_IOEXPANSOR]Write failed");
 
-				// The output level is based on the input register, so the other pins are written
-				// back at their sensed levels.
-				I2CFunctions.Address = I2C_READ_INPUT;
+				// The output level is based on the output register, so the other pins keep their
+				// output levels.
+				I2CFunctions.Address = I2C_RW_OUTPUT;
 				if(!I2CFunctions.Read(ref buff, 1))
 					throw new Exception("[GPIO_IOEXPANSOR]Read failed");
 				if (PinValue == (uint)IoValue.Low)	
@@ -205,10 +205,9 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360 {
 									
 				byte[] buff = new byte[1];
 				
-				// The level is read from the input register and written to the output register.
-				// With inversion set on an input pin, that pin's bit in the input register is
-				// inverted.
-				I2CFunctions.Address = I2C_READ_INPUT;
+				// The output register is read, changed at this pin and written back, so the other
+				// pins keep their output levels.
+				I2CFunctions.Address = I2C_RW_OUTPUT;
 
 				if(!I2CFunctions.Read(ref buff, 1))
 					throw new Exception("[GPIO_IOEXPANSOR]Read failed");

@@ -289,9 +289,8 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
 
             I2CMessage i2cM = I2CM;
 
-            // Only Buffer[0] is copied into the stored message buffer, which must already exist
-            // from an earlier Read.
-            i2cM.buffer[0] = Buffer[0];
+            // Only Buffer[0] is sent, in a message buffer of its own.
+            i2cM.buffer = new byte[] { Buffer[0] };
             i2cM.count = 1;
 
             TempData = ConvertI2CMtoBuffer(i2cM);

@@ -76,32 +76,41 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
         {
             public uint DCBlength;          /* sizeof(DCB)                     */
             public uint BaudRate;           /* Baudrate at which running       */
-            public uint fBinary;        /* Binary Mode (skip EOF check)    */
-            public uint fParity;        /* Enable parity checking          */
-            public uint fOutxCtsFlow;       /* CTS handshaking on output       */
-            public uint fOutxDsrFlow;       /* DSR handshaking on output       */
-            public uint fDtrControl;        /* DTR Flow control                */
-            public uint fDsrSensitivity;        /* DSR Sensitivity         */
-            public uint fTXContinueOnXoff;      /* Continue TX when Xoff sent */
-            public uint fOutX;          /* Enable output X-ON/X-OFF        */
-            public uint fInX;           /* Enable input X-ON/X-OFF         */
-            public uint fErrorChar;     /* Enable Err Replacement          */
-            public uint fNull;          /* Enable Null stripping           */
-            public uint fRtsControl;        /* Rts Flow control                */
-            public uint fAbortOnError;      /* Abort all reads and writes on Error */
-            public uint fDummy2;        /* Reserved                */
-            public uint wReserved;          /* Not currently used              */
-            public uint XonLim;         /* Transmit X-ON threshold         */
+            private uint Flags;             /* The bit fields below, from bit 0; fDummy2 is bits 15 to 31 */
+            public uint fBinary { set { Flags = Bits(Flags, 0, 1, value); } }           /* Binary Mode (skip EOF check)    */
+            public uint fParity { set { Flags = Bits(Flags, 1, 1, value); } }           /* Enable parity checking          */
+            public uint fOutxCtsFlow { set { Flags = Bits(Flags, 2, 1, value); } }      /* CTS handshaking on output       */
+            public uint fOutxDsrFlow { set { Flags = Bits(Flags, 3, 1, value); } }      /* DSR handshaking on output       */
+            public uint fDtrControl { set { Flags = Bits(Flags, 4, 2, value); } }       /* DTR Flow control                */
+            public uint fDsrSensitivity { set { Flags = Bits(Flags, 6, 1, value); } }   /* DSR Sensitivity         */
+            public uint fTXContinueOnXoff { set { Flags = Bits(Flags, 7, 1, value); } } /* Continue TX when Xoff sent */
+            public uint fOutX { set { Flags = Bits(Flags, 8, 1, value); } }             /* Enable output X-ON/X-OFF        */
+            public uint fInX { set { Flags = Bits(Flags, 9, 1, value); } }              /* Enable input X-ON/X-OFF         */
+            public uint fErrorChar { set { Flags = Bits(Flags, 10, 1, value); } }       /* Enable Err Replacement          */
+            public uint fNull { set { Flags = Bits(Flags, 11, 1, value); } }            /* Enable Null stripping           */
+            public uint fRtsControl { set { Flags = Bits(Flags, 12, 2, value); } }      /* Rts Flow control                */
+            public uint fAbortOnError { set { Flags = Bits(Flags, 14, 1, value); } }    /* Abort all reads and writes on Error */
+            public ushort wReserved;        /* Not currently used              */
+            public ushort XonLim;           /* Transmit X-ON threshold         */
             public ushort XoffLim;          /* Transmit X-OFF threshold        */
             public byte ByteSize;           /* Number of bits/byte, 4-8        */
             public byte Parity;             /* 0-4=None,Odd,Even,Mark,Space    */
             public byte StopBits;           /* 0.1.2 = 1, 1.5, 2               */
-            public char XonChar;            /* Tx and Rx X-ON character        */
-            public char XoffChar;           /* Tx and Rx X-OFF character       */
-            public char ErrorChar;          /* Error replacement char          */
-            public char EofChar;            /* End of Input character          */
-            public char EvtChar;            /* Received Event character        */
+            public byte XonChar;            /* Tx and Rx X-ON character        */
+            public byte XoffChar;           /* Tx and Rx X-OFF character       */
+            public byte ErrorChar;          /* Error replacement char          */
+            public byte EofChar;            /* End of Input character          */
+            public byte EvtChar;            /* Received Event character        */
             public ushort wReserved1;       /* Fill for now.                   */
+
+            /// <summary>
+            /// Flags with the width bits from shift on replaced by value.
+            /// </summary>
+            static uint Bits(uint flags, int shift, int width, uint value)
+            {
+                uint mask = ((1u << width) - 1) << shift;
+                return (flags & ~mask) | ((value << shift) & mask);
+            }
         }
 
         /// <summary>

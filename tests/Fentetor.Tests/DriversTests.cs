@@ -105,6 +105,21 @@ public class DriversTests
         Assert.Equal(Direction.Input, output.Direction);
         Assert.Equal(Direction.Input, input.Direction);
         Assert.Throws<ArgumentException>(() => new GPIO_IOEXPANSOR(8));
+
+        // An output set High keeps its level while it is an input held Low and other pins are
+        // configured or written.
+        GPIO_IOEXPANSOR held = new GPIO_IOEXPANSOR(6, Direction.Output, Level.High);
+        held.Direction = Direction.Input;
+        Press(256 + 6, Level.Low);
+        GPIO_IOEXPANSOR other = new GPIO_IOEXPANSOR(5, Direction.Output, Level.High);
+        held.Direction = Direction.Output;
+        Assert.Equal(Level.High, held.Value);
+        held.Direction = Direction.Input;
+        other.Value = Level.Low;
+        held.Direction = Direction.Output;
+        Assert.Equal(Level.High, held.Value);
+        held.Direction = Direction.Input;
+        Press(256 + 6, Level.High);
     }
 
     [Fact]
@@ -132,8 +147,10 @@ public class DriversTests
         i2c.Chip = 0x20;
         i2c.AddressLength = 1;
         i2c.Address = 2;
-        byte[] data = new byte[1];
+        byte[] data = { 0x10 };
+        Assert.True(i2c.Write(ref data, 1));
         Assert.True(i2c.Read(ref data, 1));
+        Assert.Equal(0x10, data[0]);
         data[0] = 0x40;
         Assert.True(i2c.Write(ref data, 1));
         byte[] back = new byte[1];
@@ -194,14 +211,20 @@ public class DriversTests
     [DllImport("coredll.dll")]
     static extern bool GetCommState(IntPtr h, byte[] dcb);
 
-    static uint BaudRate(SPI spi)
+    // The port's native DCB: 28 bytes, the flag bits at offset 8 and ByteSize at 18.
+    static byte[] Dcb(SPI spi)
     {
         Fentetor.Imported.DriverIO port = (Fentetor.Imported.DriverIO)typeof(SPI)
             .GetField("hSPI", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(spi);
-        byte[] dcb = new byte[92];
-        dcb[0] = 92;
+        byte[] dcb = new byte[28];
+        dcb[0] = 28;
         Assert.True(GetCommState(port.FileHandle, dcb));
-        return BitConverter.ToUInt32(dcb, 4);
+        return dcb;
+    }
+
+    static uint BaudRate(SPI spi)
+    {
+        return BitConverter.ToUInt32(Dcb(spi), 4);
     }
 
     [Fact]
@@ -212,6 +235,9 @@ public class DriversTests
         Assert.Equal(SPI.SPICSPolarity.High, spi.CSPol);
         Assert.Equal(SPI.SPIBitOrder.LSB, spi.BitOrder);
         Assert.Equal(2000000u, BaudRate(spi));
+        byte[] dcb = Dcb(spi);
+        Assert.Equal(0x83u, BitConverter.ToUInt32(dcb, 8)); // fBinary, fParity, fTXContinueOnXoff
+        Assert.Equal(8, dcb[18]);
         spi.Mode = Base.SPI.SPIMode.Mode3;
         spi.CSPol = SPI.SPICSPolarity.Low;
         spi.BitOrder = SPI.SPIBitOrder.MSB;
