@@ -189,7 +189,7 @@ namespace Target_Admin
 			if (stdCmdBarCtl != null)
 			{
 
-				stdCmdBarCtl.Delete(stdCmdBarCtl);
+				stdCmdBarCtl.Delete(Type.Missing);
 			}
 		}
 		public void OnAddInsUpdate(ref Array custom)
@@ -234,6 +234,7 @@ namespace Target_Admin
 					TADialog FentetorForm = new TADialog();
 					// ShowDialog is modal, so Exec does not return until the dialog is closed.
 					FentetorForm.ShowDialog();
+					FentetorForm.Dispose();
 					handled = true;
 					return;
 				}

@@ -1356,14 +1356,6 @@ namespace Target_Admin
                     strtostring = cleardefstring(strtostring); ;
                 }
 
-                //If a configuration with the given previous name strings exists, delete it.
-                if (System.IO.File.Exists(confdir + @"\" + strtostring + ".xml"))
-                {
-                    // The old file is deleted before the new one is written. If writing then
-                    // fails, the profile exists on disk under neither name.
-                    System.IO.File.Delete(confdir + @"\" + strtostring + ".xml");
-                }
-
                 // Save the new configuration
                 XmlTextWriter wrt = new XmlTextWriter(confdir + @"\" + name + ".xml", null);
                 wrt.Formatting = Formatting.Indented;
@@ -1530,6 +1522,14 @@ namespace Target_Admin
                 wrt.WriteEndDocument();
                 wrt.Close();
                 this.confchanged = false;
+
+                //If a configuration with the given previous name strings exists, delete it.
+                if (System.IO.File.Exists(confdir + @"\" + strtostring + ".xml") && String.Compare(strtostring, name, true) != 0)
+                {
+                    // The old file goes only once the new one is written, and not when both
+                    // names are one file.
+                    System.IO.File.Delete(confdir + @"\" + strtostring + ".xml");
+                }
 
                 //Get selected item index
                 int index = given_ind;
@@ -1978,9 +1978,9 @@ namespace Target_Admin
             check_errors();
             // Every edited field runs through this handler, so any change marks the profile dirty.
             this.confchanged = true;
-            // Each edit of any field copies the Telnet IP into the FTP IP. A separate FTP IP is
-            // kept only if typed after the last other edit.
-            TBFTPIP.Text = TBIP.Text;
+            // An edit of the Telnet IP copies it into the FTP IP. A separate FTP IP typed or loaded
+            // afterwards stays while other fields change.
+            if (sender == TBIP) TBFTPIP.Text = TBIP.Text;
         }
 
         /// <summary>
@@ -2487,10 +2487,9 @@ namespace Target_Admin
         private void BBrwoseUpload_Click(object sender, System.EventArgs e)
         {
             string oldstring = this.TBUpload.Text;
-            folderBrowserDialog1.ShowDialog();
-            // Cancelling the folder dialog assigns SelectedPath anyway, which keeps the last
-            // chosen path or an empty string.
-            this.TBUpload.Text = folderBrowserDialog1.SelectedPath;
+            // Cancelling the folder dialog leaves the field as it was.
+            if (folderBrowserDialog1.ShowDialog() == DialogResult.OK)
+                this.TBUpload.Text = folderBrowserDialog1.SelectedPath;
 
             if (this.TBUpload.Text != oldstring)
             {
@@ -2506,8 +2505,8 @@ namespace Target_Admin
         private void BBrowseDownload_Click(object sender, System.EventArgs e)
         {
             string oldstring = this.TBDownload.Text;
-            folderBrowserDialog2.ShowDialog();
-            this.TBDownload.Text = folderBrowserDialog2.SelectedPath;
+            if (folderBrowserDialog2.ShowDialog() == DialogResult.OK)
+                this.TBDownload.Text = folderBrowserDialog2.SelectedPath;
             if (this.TBDownload.Text != oldstring)
             {
                 // Check settings

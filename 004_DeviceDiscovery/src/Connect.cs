@@ -189,7 +189,7 @@ namespace Device_Discovery
       {
           if (std_cmd_bar_ctl != null)
          {
-             std_cmd_bar_ctl.Delete(std_cmd_bar_ctl);
+             std_cmd_bar_ctl.Delete(Type.Missing);
           }
       }
 
@@ -213,6 +213,7 @@ namespace Device_Discovery
              {
                  MainWindow form = new MainWindow();
                  form.ShowDialog();
+                 form.Dispose();
                  handled = true;
                  return;
              }

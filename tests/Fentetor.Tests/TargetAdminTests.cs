@@ -254,6 +254,10 @@ public class TargetAdminTests
             Assert.Equal("imx51.xml", Element("Board A", "Hardware/CPU_File"));
             Assert.Equal("ccxmx51.xml", Element("Board A", "Hardware/Module_File"));
             Assert.Equal("ccxmx51_js.xml", Element("Board A", "Hardware/Board_File"));
+            Type(dialog, "TBFTPIP", "10.0.0.6");
+            Type(dialog, "TBFTPPort", "2121");
+            Ui.Click(dialog, "BApply");
+            Assert.Equal("10.0.0.6", Element("Board A", "FTP_Transfer/FTP_IP"));
 
             Ui.Click(dialog, "BNew");
             Assert.Equal("", C<TextBox>(dialog, "TBIP").Text);
@@ -266,6 +270,7 @@ public class TargetAdminTests
             Assert.Equal(new[] { "Board A" + Current }, Items(dialog));
             Assert.Equal("10.0.0.5", C<TextBox>(dialog, "TBIP").Text);
             Assert.Equal(3, C<ComboBox>(dialog, "CBBModule").SelectedIndex);
+            Assert.Equal("10.0.0.6", C<TextBox>(dialog, "TBFTPIP").Text);
             Assert.Equal(@"C:\Download", C<TextBox>(dialog, "TBDownload").Text);
         }
     }
@@ -299,6 +304,11 @@ public class TargetAdminTests
             Assert.Equal(new[] { "A2" + Current }, Items(dialog));
             Assert.Equal("10.0.0.2", Element("A2", "General/IP"));
             Assert.False(File.Exists(Path.Combine(configs, "B.xml")));
+
+            // A name no file can take leaves the saved one in place.
+            Type(dialog, "TBName", "A2/B");
+            Assert.ThrowsAny<Exception>(() => Ui.Click(dialog, "BApply"));
+            Assert.Equal("10.0.0.2", Element("A2", "General/IP"));
         }
     }
 
