@@ -180,6 +180,8 @@ namespace TestGPIO
             Microsoft.Win32.RegistryKey OSkey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("System");
             Microsoft.Win32.RegistryKey OSModKey = OSkey.OpenSubKey("Module");
             String OSModuleName = (String)OSModKey.GetValue("Shortname");
+            OSModKey.Close();
+            OSkey.Close();
             InitializeComponent();
 
             // An exact match is required; any other name, including a missing value, falls through

@@ -15,8 +15,11 @@ namespace TestGPIO
         [MTAThread]
         static void Main()
         {           
-            // Blocks until the form closes; the form does all GPIO setup and polling itself.
-            Application.Run(new GPIO_Main());
+            // Blocks until the form closes; the form does all GPIO setup and polling itself. On an
+            // unsupported board the constructor has already closed and disposed the form.
+            GPIO_Main form = new GPIO_Main();
+            if (!form.IsDisposed)
+                Application.Run(form);
         }
         
       
