@@ -440,13 +440,14 @@ namespace Device_Discovery
                     accountConfig.ShowDialog();
                 }
 
+                // The wait window is made before the thread starts, so the thread closes this one.
+                wait_window = new WaitDialog("Registering device...", "Progress information");
                 //Start registering thread
                 ThreadStart start = new ThreadStart(() => registerDevice(device));
                 Thread t1 = new Thread(start);
                 t1.Start();
 
                 //Show waiting dialog until register request is done
-                wait_window = new WaitDialog("Registering device...", "Progress information");
                 wait_window.ShowDialog();
             }
             else

@@ -501,8 +501,9 @@ namespace Device_Discovery
                     if (i < pass_list.GetCount())
 				    {
                         d = Util.sendMessage(Util.getDvktV2Cookie(dev)); // get this device's challenge
-                        d = Util.sendMessage(Util.getDhcpMsg(d, 1, 
-                                                             Util.MD5Encrypt(pass_list.Get(i), d, 7), true));
+                        if (d != null) // no answer: the next password is tried
+                            d = Util.sendMessage(Util.getDhcpMsg(d, 1, 
+                                                                 Util.MD5Encrypt(pass_list.Get(i), d, 7), true));
                         i++;
                         if (d != null)
                             msg = d.getMsg();
@@ -529,8 +530,9 @@ namespace Device_Discovery
                     if (i < pass_list.GetCount())
                     {
                         d = Util.sendMessage(Util.getDvktV2Cookie(dev)); // get this device's challenge
-                        d = Util.sendMessage(Util.getStaticMsg(d, ip, subnet, gateway,
-                                                               Util.MD5Encrypt(pass_list.Get(i), dev, 3, ip, subnet, gateway), true));
+                        if (d != null) // no answer: the next password is tried
+                            d = Util.sendMessage(Util.getStaticMsg(d, ip, subnet, gateway,
+                                                                   Util.MD5Encrypt(pass_list.Get(i), d, 3, ip, subnet, gateway), true));
                         i++;
                         if (d != null)
                             msg = d.getMsg();

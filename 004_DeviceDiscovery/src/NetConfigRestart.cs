@@ -170,7 +170,9 @@ namespace Device_Discovery
             {
                 d = Util.sendMessage(Util.getDvktV2Cookie(dev)); // get this device's challenge
 
-                if (i < pass_list.GetCount())
+                if (d == null && i < pass_list.GetCount())
+                    msg = "finish"; //no answer, force exit
+                else if (i < pass_list.GetCount())
                 {
                     d = Util.sendMessage(Util.getRebootMsg(d, Util.MD5Encrypt(pass_list.Get(i), d, 5), true));
                     i++;

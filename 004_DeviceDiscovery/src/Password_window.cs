@@ -154,9 +154,11 @@ namespace Device_Discovery
             pass_list.Add(tbPassword.Text);
 
             Device dev2 = Util.sendMessage(Util.getDvktV2Cookie(dev));
-            String result = "";
-            dev2 = Util.sendMessage(Util.getRebootMsg(dev2, Util.MD5Encrypt(tbPassword.Text, dev2, 5), true));
-            result = dev2.getMsg();
+            String result = "Authentication Failure";
+            if (dev2 != null)
+                dev2 = Util.sendMessage(Util.getRebootMsg(dev2, Util.MD5Encrypt(tbPassword.Text, dev2, 5), true));
+            if (dev2 != null)
+                result = dev2.getMsg();
 
             if (result.Equals("Authentication Failure"))
                 MessageBox.Show("Wrong password", "Wrong password", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -197,9 +199,11 @@ namespace Device_Discovery
             pass_list.Add(tbPassword.Text);
 
             Device dev2 = Util.sendMessage(Util.getDvktV2Cookie(dev));
-            String result = "";
-            dev2 = Util.sendMessage(Util.getDhcpMsg(dev2, mode, Util.MD5Encrypt(tbPassword.Text, dev2, 7), true));
-            result = dev2.getMsg();
+            String result = "Authentication Failure";
+            if (dev2 != null)
+                dev2 = Util.sendMessage(Util.getDhcpMsg(dev2, mode, Util.MD5Encrypt(tbPassword.Text, dev2, 7), true));
+            if (dev2 != null)
+                result = dev2.getMsg();
 
             if (result.Equals("Authentication Failure"))
                 MessageBox.Show("Wrong password", "Wrong password", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -239,8 +243,9 @@ namespace Device_Discovery
             pass_list.Add(tbPassword.Text);
 
             Device dev2 = Util.sendMessage(Util.getDvktV2Cookie(dev));
-            String result = "";
-            dev2 = Util.sendMessage(Util.getStaticMsg(dev2, ip, submask, gateway, Util.MD5Encrypt(tbPassword.Text, dev2, 3, ip, submask, gateway), true));
+            String result = "Authentication Failure";
+            if (dev2 != null)
+                dev2 = Util.sendMessage(Util.getStaticMsg(dev2, ip, submask, gateway, Util.MD5Encrypt(tbPassword.Text, dev2, 3, ip, submask, gateway), true));
             
             if(dev2 != null)
                 result = dev2.getMsg();

@@ -553,10 +553,11 @@ namespace Device_Discovery
                 pass = tbPassword.Text;
             }
 
+            // The wait window is made before the thread starts, so the thread closes this one.
+            wait_window = new WaitDialog("Registering device...", "Progress information");
             ThreadStart threadDelegate = new ThreadStart(registerDevice);
             Thread registerThread = new Thread(threadDelegate);
             registerThread.Start();
-            wait_window = new WaitDialog("Registering device...", "Progress information");
             wait_window.ShowDialog();
         }
 
@@ -642,21 +643,22 @@ namespace Device_Discovery
 
         private String sendRegister()
         {
-            WebRequest webRequest = WebRequest.Create("https://" + server + "/ws/DeviceCore ");
-            webRequest.Method = "POST";
-
-            webRequest.Credentials = new NetworkCredential(user, pass);
-
-            String test = "<DeviceCore><devConnectwareId>" + id + "</devConnectwareId></DeviceCore>";
-            byte[] buffer = Encoding.UTF8.GetBytes(test);
-
-            webRequest.ContentType = "text/xml";
-            webRequest.ContentLength = buffer.Length;
-
             Stream requestStream = null;
             WebResponse webResponse = null;
             try
             {
+                // A server left empty (no saved account) fails here, with the settings message.
+                WebRequest webRequest = WebRequest.Create("https://" + server + "/ws/DeviceCore ");
+                webRequest.Method = "POST";
+
+                webRequest.Credentials = new NetworkCredential(user, pass);
+
+                String test = "<DeviceCore><devConnectwareId>" + id + "</devConnectwareId></DeviceCore>";
+                byte[] buffer = Encoding.UTF8.GetBytes(test);
+
+                webRequest.ContentType = "text/xml";
+                webRequest.ContentLength = buffer.Length;
+
                 requestStream = webRequest.GetRequestStream();
                 requestStream.Write(buffer, 0, buffer.Length);
                 requestStream.Close();

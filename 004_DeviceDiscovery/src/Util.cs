@@ -526,26 +526,27 @@ namespace Device_Discovery
             }
             catch { }
 
-            // create account info
-            System.Net.WebRequest req = System.Net.WebRequest.Create ("http://" + host + "/ws/DeviceCore ");
-            req.Method = "POST";
-            req.Credentials = new System.Net.NetworkCredential(username, password);
-
-            // write request
-            String strPost = "<DeviceCore><devConnectwareId>" + device_id + "</devConnectwareId></DeviceCore>";
-            byte[] byteArry1 = System.Text.Encoding.UTF8.GetBytes(strPost);
-            req.ContentType = "text/xml";
-            req.ContentLength = byteArry1.Length;
-
-            // Write data
-            Stream newStream0 = req.GetRequestStream();
-            newStream0.Write(byteArry1, 0, byteArry1.Length);
-            newStream0.Close();
-
-            // get response
+            Stream newStream0 = null;
             System.Net.WebResponse resp = null;
             try
             {
+                // create account info; the credentials go over https only
+                System.Net.WebRequest req = System.Net.WebRequest.Create ("https://" + host + "/ws/DeviceCore ");
+                req.Method = "POST";
+                req.Credentials = new System.Net.NetworkCredential(username, password);
+
+                // write request
+                String strPost = "<DeviceCore><devConnectwareId>" + device_id + "</devConnectwareId></DeviceCore>";
+                byte[] byteArry1 = System.Text.Encoding.UTF8.GetBytes(strPost);
+                req.ContentType = "text/xml";
+                req.ContentLength = byteArry1.Length;
+
+                // Write data
+                newStream0 = req.GetRequestStream();
+                newStream0.Write(byteArry1, 0, byteArry1.Length);
+                newStream0.Close();
+
+                // get response
                 resp = req.GetResponse();
             }
             catch (System.Exception e)
@@ -670,7 +671,7 @@ namespace Device_Discovery
             }
             else if (Registry.LocalMachine.OpenSubKey("SOFTWARE\\Fentetor\\JumpStart Kit\\WinCE6\\Fentetor JumpStart Kit for Windows Embedded CE 6.0") != null)
             {
-                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Fentetor\\JumpStart Kit\\WinCE6\\Fentetor JumpStart Kit for Windows Embedded CE 6.0", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Fentetor\\JumpStart Kit\\WinCE6\\Fentetor JumpStart Kit for Windows Embedded CE 6.0", RegistryKeyPermissionCheck.ReadSubTree);
                 install_path = (String)key.GetValue("JSKDir", "");
                 key.Close();
             }

@@ -13,8 +13,9 @@ addressed to a device's MAC or to ff:ff:ff:ff:ff:ff, from a socket of its own to
            answers: options, each a code (1), a length (1) and the value.
 
 A plain device takes its password as it is; a challenge device takes only the MD5 digest of its
-current challenge, the password, the operation and the MAC, and draws a new challenge once an
-operation has gone through. Settings changed by an operation show at the next discovery.
+current challenge, the password, the operation and the MAC. It draws a new challenge at each
+discovery request addressed to its MAC (the client's challenge request) and once an operation has
+gone through. Settings changed by an operation show at the next discovery.
 """
 import hashlib
 import os
@@ -86,6 +87,9 @@ def answer(devices, data):
         return []
     if kind == DISCOVERY:
         mac, v2 = body[:6], len(body) > 6
+        for d in devices:
+            if mac == d.mac and v2 and d.challenge is not None:
+                d.challenge = os.urandom(8)
         return [message(cookie, DISCOVERY + 1, d.describe(v2)) for d in devices
                 if mac in (BROADCAST, d.mac) and (cookie == b"DVKT" or not v2)]
     if kind == STATIC:

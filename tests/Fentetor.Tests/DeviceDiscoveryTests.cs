@@ -49,7 +49,7 @@ sealed class Lan : IDisposable
         }
     }
 
-    static int FreePort()
+    public static int FreePort()
     {
         TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -77,11 +77,20 @@ sealed class Lan : IDisposable
             System.Threading.Thread.Sleep(20);
     }
 
+    // The devices stop answering.
+    public void Unplug()
+    {
+        if (!stubs[0].HasExited)
+            stubs[0].Kill();
+        stubs[0].WaitForExit();
+    }
+
     public void Dispose()
     {
         foreach (Process stub in stubs)
         {
-            stub.Kill();
+            if (!stub.HasExited)
+                stub.Kill();
             stub.WaitForExit();
         }
     }
@@ -256,23 +265,63 @@ public class DeviceDiscoveryTests : IDisposable
         using (MainWindow window = Open())
         using (Modals modals = new Modals())
         {
+            string ip = "192.168.1.40";
+            List<string> opened = new List<string>();
             modals.Act = Dialogs(new Dictionary<string, Func<Form, bool>>
             {
                 { "NetConfig", f =>
                     {
                         C<RadioButton>(f, "rbManually").Checked = true;
-                        C<TextBox>(f, "tbIpAddress").Text = "192.168.1.40";
+                        C<TextBox>(f, "tbIpAddress").Text = ip;
                         return Ok(f);
                     } },
                 { "Password_window", f => Password(f, modals.Messages.Count == 0 ? "wrong" : "secret42") },
                 { "NetConfigRestart", Ok },
-            });
+            }, opened);
             Select(window, FieldUnit);
             Ui.Click(window, "btConfigure");
             Assert.Equal(new[] { "Wrong password" }, modals.Messages);
             Assert.Contains("field-unit: static IP done", lan.Log);
             Assert.Contains("field-unit: reboot done", lan.Log);
             Assert.StartsWith("Configured (Static)\nIP Address: 192.168.1.40", Details(window, FieldUnit));
+
+            // The listed password signs the challenge the device has just given.
+            opened.Clear();
+            ip = "192.168.1.41";
+            Ui.Click(window, "btConfigure");
+            Assert.DoesNotContain("Password_window", opened);
+            Assert.StartsWith("Configured (Static)\nIP Address: 192.168.1.41", Details(window, FieldUnit));
+        }
+    }
+
+    [Fact]
+    public void AChallengeDeviceThatStopsAnsweringTakesNoPassword()
+    {
+        using (MainWindow configuring = Open())
+        using (MainWindow restarting = Open())
+        using (Modals modals = new Modals())
+        {
+            // The device stops answering while the password window is open.
+            modals.Act = Dialogs(new Dictionary<string, Func<Form, bool>>
+            {
+                { "NetConfig", f => { C<RadioButton>(f, "rbAutomatically").Checked = true; return Ok(f); } },
+                { "Password_window", f =>
+                    {
+                        lan.Unplug();
+                        Password(f, "secret42");
+                        C<Button>(f, "btClose").PerformClick();
+                        return true;
+                    } },
+                { "NetConfigRestart", Ok },
+            });
+            Select(restarting, FieldUnit);
+            Ui.Click(restarting, "btRestart");
+            Select(configuring, FieldUnit);
+            Ui.Click(configuring, "btConfigure");
+            Assert.Equal(new[] { "Wrong password", "Wrong password" }, modals.Messages);
+            Ui.Click(configuring, "btRestart");
+            Assert.Equal("Devices found: 0", C<Label>(configuring, "lbDevFound").Text);
+            Assert.DoesNotContain(lan.Log, line => line.StartsWith("field-unit:"));
         }
     }
 
@@ -311,7 +360,7 @@ public class DeviceDiscoveryTests : IDisposable
             {
                 { "AccountConfig", f =>
                     {
-                        C<ComboBox>(f, "cbHostName").Text = "localhost:" + lan.Http;
+                        C<ComboBox>(f, "cbHostName").Text = "localhost:" + lan.Https;
                         C<TextBox>(f, "tbUserName").Text = "dev";
                         C<TextBox>(f, "tbPassword").Text = "devpass";
                         return Ok(f);
@@ -325,6 +374,11 @@ public class DeviceDiscoveryTests : IDisposable
             Assert.Equal(new[] { "Device was successfully registered to iFentetor.",
                 "Couldn't complete the operation.\nError 400: Specified device is already registered." }, modals.Messages);
             Assert.Contains("registered 00000000-00000000-00409DFF-FF312A10 to dev", lan.Log);
+
+            File.WriteAllLines(account, new[] { "Server=localhost:" + Lan.FreePort(), "User=dev", "Password=ZGV2cGFzcw==" });
+            Ui.Click(window, "btRegister");
+            Ui.PumpUntil(() => modals.Messages.Count == 3);
+            Assert.Equal("There was an error trying to register the selected device. Check your settings and try again.", modals.Messages.Last());
         }
     }
 
@@ -378,6 +432,12 @@ public class DeviceDiscoveryTests : IDisposable
     [Fact]
     public void RegisteringManuallyTakesAMacAnImeiOrAnIdOverHttps()
     {
+        using (Register register = new Register())
+        {
+            register.Show();
+            Assert.Equal("There was an error trying to register the selected device. Check your settings and try again.",
+                RegisterManually(register, "rbMac", "tbMac", "00:40:9d:00:00:01"));
+        }
         File.WriteAllLines(account, new[] { "Server=localhost:" + lan.Https, "User=dev", "Password=ZGV2cGFzcw==" });
         const string Registered = "Device was successfully registered to iFentetor.";
         using (Register register = new Register())
