@@ -378,9 +378,9 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360 {
 
 				this.gpioM = gpioM;
 
-				// This compares with 1 because FLAG_INTR_LEVEL is bit 0; this decoding is the
-				// reverse of the switch in the setter and in the IRQ constructor.
-				if ((1==(gpioM.uiFlags & FLAG_INTR_LEVEL))){
+				// This decoding is the reverse of the switch in the setter and in the IRQ
+				// constructor.
+				if ((FLAG_INTR_LEVEL==(gpioM.uiFlags & FLAG_INTR_LEVEL))){
 					if ((FLAG_INTR_INVER==(gpioM.uiFlags & FLAG_INTR_INVER))){
 						return IrqValue.IRQ_FALLING;
 					}else{

@@ -70,7 +70,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360 {
 			// depend on this setup.
 			I2CFunctions.Chip = CFG_I2C_GPIO_EXP_ADDR;
 			I2CFunctions.Address = I2C_RW_CONFIG;
-			I2CFunctions.AddressLength = 1;
+			I2CFunctions.AddressLength = CFG_I2C_GPIO_EXP_ADDR_LEN;
 			// The configuration register is changed with a read-modify-write so that the other
 			// seven pins keep their direction. The result of this read is not checked.
 			I2CFunctions.Read(ref buff, 1);

@@ -310,7 +310,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
         public override bool DeleteAlarm(string Process)
         {
             // A null time clears the scheduled launch for Process.
-            return hRTC.CeRunAppAtTime(Process, (byte[])null);
+            return hRTC.CeRunAppAtTime(Process, null);
         }
 
         #endregion

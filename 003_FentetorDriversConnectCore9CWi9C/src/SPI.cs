@@ -199,7 +199,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
 
             // SPI clock modes 0 to 3 are the only valid values; anything else is rejected before
             // the device is opened.
-            if (Mode < 0 || Mode > (SPIMode)3)
+            if (Mode < 0 || Mode > SPIMode.Mode3)
                 throw new ArgumentOutOfRangeException();
 
             if (!hSPI.CreateFile(device, GenericAccessRights.GENERIC_READ | GenericAccessRights.GENERIC_WRITE,
@@ -266,7 +266,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
             GetCommState(hSPI.FileHandle, &LocalSPIdcb);
             // The driver receives four times the requested SPI bit rate as its baud rate, e.g.
             // 9600 becomes 38400.
-            LocalSPIdcb.BaudRate = (uint)(4 * BitRate);
+            LocalSPIdcb.BaudRate = 4 * BitRate;
             if (!SetCommState(hSPI.FileHandle, &LocalSPIdcb))
                 throw new Exception("[SPI]SetCommState failed");
             InternalBitRate = BitRate;
@@ -288,7 +288,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
             }
             set
             {
-                if (value < 0 || value > (SPIMode)3)
+                if (value < 0 || value > SPIMode.Mode3)
                     throw new ArgumentOutOfRangeException();
 
                 byte[] buffer = new byte[4];
@@ -366,21 +366,20 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
                 if (value < 0)
                     throw new Exception("[SPI]DeviceIOControl Invalid value");
 
-                uint val = (uint)value;
                 DCB LocalSPIdcb = SPIdcb;
                 COMMTIMEOUTS LocalSPIcommtimeouts = SPIcommtimeouts;
 
                 GetCommState(hSPI.FileHandle, &LocalSPIdcb);
                 // The same rule as in ConfigSPI: the baud rate sent is four times the bit rate,
                 // and a bit rate above uint.MaxValue / 4 wraps.
-                LocalSPIdcb.BaudRate = (uint)(4 * val);
+                LocalSPIdcb.BaudRate = 4 * value;
                 if (!SetCommState(hSPI.FileHandle, &LocalSPIdcb))
                     throw new Exception("[SPI]SetCommState failed");
 
                 // save DCB and COMMTIMEOUTS
                 SPIdcb = LocalSPIdcb;
                 SPIcommtimeouts = LocalSPIcommtimeouts;
-                InternalBitRate = val;
+                InternalBitRate = value;
             }
         }
 
@@ -399,7 +398,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
             if (NumBytes < 0)
                 throw new Exception("[SPI]DeviceIOControl Invalid NumBytes value");
 
-            int val = (int)hSPI.DeviceIOControl_BytesRead(IOCTL_SERIAL_SPI_TRANSFER, ref InBuffer, (int)NumBytes, ref OutBuffer, (int)NumBytes);
+            int val = hSPI.DeviceIOControl_BytesRead(IOCTL_SERIAL_SPI_TRANSFER, ref InBuffer, NumBytes, ref OutBuffer, NumBytes);
             if (val == -1)
                 throw new Exception("[SPI]DeviceIOControl IOCTL_SERIAL_SPI_TRANSFER failed");
 

@@ -22,7 +22,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
         public WatchDog(uint TimeOut, WatchDogAction Action)
         {
             // Only action values 0 to 2 are accepted.
-            if (Action < 0 || Action > (WatchDogAction)2)
+            if (Action < 0 || Action > WatchDogAction.ResetDevice)
                 throw new ArgumentException();
             // The default constructor passes 0 for both the wait time and the HAL reboot
             // parameter.
@@ -33,7 +33,7 @@ namespace Fentetor.Drivers.ConnectCore_9C_Wi_9C_9P_9360
 
         public WatchDog(uint TimeOut, WatchDogAction Action, uint TimeToWait, uint HALRebootParam)
         {
-            if (Action < 0 || Action > (WatchDogAction)2)
+            if (Action < 0 || Action > WatchDogAction.ResetDevice)
                 throw new ArgumentException();
             hWD = hWatchDog.CreateWatchDogTimer("WD", TimeOut, TimeToWait, (uint)Action, HALRebootParam);
             if (hWD == (IntPtr)INVALID_HANDLE_VALUE)
