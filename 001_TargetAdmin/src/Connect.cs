@@ -156,7 +156,7 @@ namespace Target_Admin
 			//   If you would prefer a quick load time for the Add-in, you could perform checks to see if 
 			//   the items have already been added to the environment before creating them again.
 
-			commandbars = (Microsoft.VisualStudio.CommandBars.CommandBars)_applicationObject.CommandBars as Microsoft.VisualStudio.CommandBars.CommandBars;
+			commandbars = (Microsoft.VisualStudio.CommandBars.CommandBars)_applicationObject.CommandBars;
 			// AddNamedCommand takes this array by ref, so it must be non-null before setAddinUI
 			// runs.
 			contextGUIDS = new object[] { };

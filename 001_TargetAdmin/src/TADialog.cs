@@ -1010,7 +1010,7 @@ namespace Target_Admin
                 {
                     // Open the key and return the desired value if it exists
                     regKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7", Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
-                    // A missing value yields an empty string, which the fallback at line 1023
+                    // A missing value yields an empty string, which the fallback below
                     // replaces.
                     confdir = regKey.GetValue("JSKDir", "").ToString();
                     regKey.Close();
@@ -1227,8 +1227,8 @@ namespace Target_Admin
                         filename = cleardefstring(filename);
                     }
                     // The existence check uses the raw item text, which still has the marker on
-                    // the current profile. The reload at line 1202 below repeats the lookup with
-                    // the cleaned name.
+                    // the current profile. The reload below repeats the lookup with the cleaned
+                    // name.
                     if (System.IO.File.Exists(confdir + @"\" + this.LBConfigs.SelectedItem.ToString() + ".xml"))
                     {
                         refreshsettings(filename);
@@ -1353,7 +1353,7 @@ namespace Target_Admin
                 if (isdefault(strtostring))
                 {
                     isdef = true;
-                    strtostring = cleardefstring(strtostring); ;
+                    strtostring = cleardefstring(strtostring);
                 }
 
                 // Save the new configuration
@@ -1531,28 +1531,25 @@ namespace Target_Admin
                     System.IO.File.Delete(confdir + @"\" + strtostring + ".xml");
                 }
 
-                //Get selected item index
-                int index = given_ind;
-
                 // Remove the current selected item and insert the new configuration in the same index
                 this.LBConfigs.SelectionMode = SelectionMode.None;
-                this.LBConfigs.Items.RemoveAt((int)index);
+                this.LBConfigs.Items.RemoveAt(given_ind);
                 // A renamed current profile keeps its marker. updateonlydef then keeps the
                 // registry from being rewritten below.
                 if (isdef)
                 {
-                    this.LBConfigs.Items.Insert((int)index, name + default_string);
+                    this.LBConfigs.Items.Insert(given_ind, name + default_string);
                     updateonlydef = true;
                 }
                 else
                 {
-                    this.LBConfigs.Items.Insert((int)index, name);
+                    this.LBConfigs.Items.Insert(given_ind, name);
                 }
 
                 this.LBConfigs.SelectionMode = SelectionMode.One;
                 
                 // Set the new selected line on index.
-                this.LBConfigs.SelectedIndex = (int)index;
+                this.LBConfigs.SelectedIndex = given_ind;
 
                 // When the new name matched a different existing entry, that entry is now a
                 // duplicate. The branches below remove it and reselect either selected_name or the
@@ -1567,17 +1564,17 @@ namespace Target_Admin
                         // positions.
                         int difindex = this.LBConfigs.Items.IndexOf(name + default_string);
                         this.LBConfigs.SelectionMode = SelectionMode.None;
-                        this.LBConfigs.Items.RemoveAt((int)difindex);
+                        this.LBConfigs.Items.RemoveAt(difindex);
                         this.LBConfigs.SelectionMode = SelectionMode.One;
-                        this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(name + default_string);
+                        this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(name + default_string);
                         if(this.LBConfigs.SelectedIndex == -1)
                         {
-                            this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(name);
+                            this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(name);
                         }
                         updateonlydef = true;
                         if (this.LBConfigs.SelectedIndex == -1)
                         {
-                            this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(selected_name);
+                            this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(selected_name);
                             updateonlydef = false;
                         }
                     }
@@ -1585,19 +1582,19 @@ namespace Target_Admin
                     {
                         int difindex = this.LBConfigs.Items.IndexOf(name);
                         this.LBConfigs.SelectionMode = SelectionMode.None;
-                        this.LBConfigs.Items.RemoveAt((int)difindex);
+                        this.LBConfigs.Items.RemoveAt(difindex);
                         this.LBConfigs.SelectionMode = SelectionMode.One;
                         this.LBConfigs.SelectedIndex = -1;
                         for (int i = 0; i < this.LBConfigs.Items.Count; i++)
                         {
                             if (this.LBConfigs.Items[i].Equals(selected_name))
                             {
-                                this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(selected_name);
+                                this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(selected_name);
                             }
                         }
                         if (this.LBConfigs.SelectedIndex == -1)
                         {
-                            this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(name);
+                            this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(name);
                         }
                     }
                     else
@@ -1606,12 +1603,12 @@ namespace Target_Admin
                         {
                             if (this.LBConfigs.Items[i].Equals(selected_name))
                             {
-                                this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(selected_name);
+                                this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(selected_name);
                             }
                         }
                         if (this.LBConfigs.SelectedIndex == -1)
                         {
-                            this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(name);
+                            this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(name);
                         }
                     }
                 }
@@ -1621,7 +1618,7 @@ namespace Target_Admin
                     {
                         if (this.LBConfigs.Items[i].Equals(selected_name))
                         {
-                            this.LBConfigs.SelectedIndex = (int)this.LBConfigs.Items.IndexOf(selected_name);
+                            this.LBConfigs.SelectedIndex = this.LBConfigs.Items.IndexOf(selected_name);
                         }
                     }
                 }
@@ -1629,7 +1626,7 @@ namespace Target_Admin
                 // If the last operation was delete.
                 if (this.LBConfigs.SelectedIndex == -1 && (this.LBConfigs.Items.Count - 1) >= existsi)
                 {
-                    this.LBConfigs.SelectedIndex = (int)existsi;
+                    this.LBConfigs.SelectedIndex = existsi;
                 }
 
                 //This configuration is the new current one.
@@ -1775,8 +1772,8 @@ namespace Target_Admin
         {
             // Connection tab, set Radiobutton to IP and populate the rest of the fields to the default values.
             RBIP.Checked = true;
-            // Setting the check boxes raises their handlers, which mark the form dirty. Line 1730
-            // clears the flag at the end.
+            // Setting the check boxes raises their handlers, which mark the form dirty. The last
+            // line clears the flag.
             CBLogin.Checked = false;
             CBFPLogin.Checked = false;
             TBLogin.Enabled = false;
@@ -1839,14 +1836,14 @@ namespace Target_Admin
                                 // never the selected one. The change fires while remove_connection
                                 // suppresses the save prompt.
                                 this.LBConfigs.SelectedIndex = this.LBConfigs.SelectedIndex - 1;
-                                this.LBConfigs.Items.RemoveAt((int)(this.LBConfigs.SelectedIndex + 1));
+                                this.LBConfigs.Items.RemoveAt(this.LBConfigs.SelectedIndex + 1);
                             }
                             else
                             {
                                 // Removing the selected first item with selection on would raise
                                 // events for an index that no longer exists.
                                 this.LBConfigs.SelectionMode = SelectionMode.None;
-                                this.LBConfigs.Items.RemoveAt((int)0);
+                                this.LBConfigs.Items.RemoveAt(0);
                                 this.indselect = -1; // the entry selected next is reloaded even at index 0
                             }
                         }
@@ -1855,12 +1852,12 @@ namespace Target_Admin
                             if (this.LBConfigs.SelectedIndex != 0)
                             {
                                 this.LBConfigs.SelectedIndex = this.LBConfigs.SelectedIndex - 1;
-                                this.LBConfigs.Items.RemoveAt((int)(this.LBConfigs.SelectedIndex + 1));
+                                this.LBConfigs.Items.RemoveAt(this.LBConfigs.SelectedIndex + 1);
                             }
                             else
                             {
                                 this.LBConfigs.SelectionMode = SelectionMode.None;
-                                this.LBConfigs.Items.RemoveAt((int)0);
+                                this.LBConfigs.Items.RemoveAt(0);
                                 this.indselect = -1;
                             }
                         }
@@ -2184,10 +2181,7 @@ namespace Target_Admin
             string pattern = @"^(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)$";
             
             System.Text.RegularExpressions.Regex reg = new System.Text.RegularExpressions.Regex(pattern);
-            bool valid = false;
-            valid = reg.IsMatch(ipaddr,0);
-
-            return valid;
+            return reg.IsMatch(ipaddr,0);
         }
 
         /// <summary>
@@ -2454,10 +2448,10 @@ namespace Target_Admin
             int key_val=e.KeyValue;
             // Only the key codes listed here are let through. This list also allows the dot keys
             // needed for an address.
-            if ((key_val < 48 || key_val > 57) && (key_val < 96 || key_val > 105) && (
-                key_val != 8 && key_val != 9 && key_val != 35 && key_val != 36 && 
-                key_val != 37 && key_val != 38 && key_val != 39 && key_val != 40 &&
-                key_val != 46 && key_val != 190 && key_val != 110))
+            if ((key_val < (int)Keys.D0 || key_val > (int)Keys.D9) && (key_val < (int)Keys.NumPad0 || key_val > (int)Keys.NumPad9) && (
+                key_val != (int)Keys.Back && key_val != (int)Keys.Tab && key_val != (int)Keys.End && key_val != (int)Keys.Home && 
+                key_val != (int)Keys.Left && key_val != (int)Keys.Up && key_val != (int)Keys.Right && key_val != (int)Keys.Down &&
+                key_val != (int)Keys.Delete && key_val != (int)Keys.OemPeriod && key_val != (int)Keys.Decimal))
             {
                 e.SuppressKeyPress = true;
             }
@@ -2472,10 +2466,10 @@ namespace Target_Admin
             int key_val=e.KeyValue;
             // The same filter as for IP fields, without the dot keys, so port boxes take digits
             // and editing keys only.
-            if ((key_val < 48 || key_val > 57) && (key_val < 96 || key_val > 105) &&
-                key_val != 8 && key_val != 9 && key_val != 35 && key_val != 36 &&
-                key_val != 37 && key_val != 38 && key_val != 39 && key_val != 40 &&
-                key_val != 46)
+            if ((key_val < (int)Keys.D0 || key_val > (int)Keys.D9) && (key_val < (int)Keys.NumPad0 || key_val > (int)Keys.NumPad9) &&
+                key_val != (int)Keys.Back && key_val != (int)Keys.Tab && key_val != (int)Keys.End && key_val != (int)Keys.Home &&
+                key_val != (int)Keys.Left && key_val != (int)Keys.Up && key_val != (int)Keys.Right && key_val != (int)Keys.Down &&
+                key_val != (int)Keys.Delete)
             {
                 e.SuppressKeyPress = true;
             }
