@@ -50,9 +50,9 @@ namespace Device_Discovery
 
             addin_instance = (AddIn)add_in_inst;
 
-            commands = ((_DTE)application_object).Commands;
+            commands = application_object.Commands;
 
-            command_bars = (CommandBars)((_DTE)application_object).CommandBars;
+            command_bars = (CommandBars)application_object.CommandBars;
 
             context_guids = new object[0];
 
@@ -228,13 +228,13 @@ namespace Device_Discovery
          {
              if (cmd_name == addin_instance.ProgID + "." + COMMAND_NAME)
              {
-                 status_option = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled 
+                 status_option = vsCommandStatus.vsCommandStatusEnabled 
                      | vsCommandStatus.vsCommandStatusSupported;
                  return;
              }
              else
              {
-                 status_option = (vsCommandStatus)vsCommandStatus.vsCommandStatusUnsupported;
+                 status_option = vsCommandStatus.vsCommandStatusUnsupported;
              }
          }
       }

@@ -12,7 +12,7 @@ namespace Device_Discovery
 
         public Device(byte[] dat)
         {
-            size = Math.Min(dat[7] + 8, dat.Length);
+            size = Math.Min(dat[7] + start_index, dat.Length);
             data = new byte[size];
 
             for (int i = 0; i < size; i++)

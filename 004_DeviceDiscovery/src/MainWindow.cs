@@ -142,7 +142,7 @@ namespace Device_Discovery
                     state[i].workSocket = sockets[i];
 
                     //Start an asynchronous response receiver
-                    sockets[i].BeginReceive(state[i].buffer, 0, 512, 0, new AsyncCallback(ReceiveCallback), state[i]);
+                    sockets[i].BeginReceive(state[i].buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReceiveCallback), state[i]);
 
                     //Send multicast requests
                     sockets[i].SendTo(DVKT_COOKIE_V2, remoteEP);
@@ -229,7 +229,7 @@ namespace Device_Discovery
                         devices.Add(device);
                 }
                 //Continue receiving responses
-                client.BeginReceive(state.buffer, 0, 512, 0, new AsyncCallback(ReceiveCallback), state);
+                client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0, new AsyncCallback(ReceiveCallback), state);
             }
             catch { }
         }
@@ -501,9 +501,8 @@ namespace Device_Discovery
         /// <param name="e"></param>
         private void lvDevList_KeyUp(object sender, KeyEventArgs e)
         {
-            // Key codes 38 and 40 are the Up and Down arrow keys, which move the selection without
-            // a click.
-            if ((e.KeyValue == 38 || e.KeyValue == 40) && ((ListView)sender).SelectedItems.Count > 0)
+            // The Up and Down arrow keys move the selection without a click.
+            if ((e.KeyValue == (int)Keys.Up || e.KeyValue == (int)Keys.Down) && ((ListView)sender).SelectedItems.Count > 0)
             {
                 ListViewItem lvItem = ((ListView)sender).SelectedItems[0];
                 Device device = (Device)lvItem.Tag;

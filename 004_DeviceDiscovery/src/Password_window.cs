@@ -267,7 +267,7 @@ namespace Device_Discovery
 
         private void tbPassword_KeyUp(object sender, KeyEventArgs e)
         {
-          if (e.KeyValue == 13)
+          if (e.KeyValue == (int)Keys.Enter)
           {
                if (msg_type == 0)
                    rebootMsg();

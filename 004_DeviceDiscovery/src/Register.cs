@@ -653,8 +653,8 @@ namespace Device_Discovery
 
                 webRequest.Credentials = new NetworkCredential(user, pass);
 
-                String test = "<DeviceCore><devConnectwareId>" + id + "</devConnectwareId></DeviceCore>";
-                byte[] buffer = Encoding.UTF8.GetBytes(test);
+                String strPost = "<DeviceCore><devConnectwareId>" + id + "</devConnectwareId></DeviceCore>";
+                byte[] buffer = Encoding.UTF8.GetBytes(strPost);
 
                 webRequest.ContentType = "text/xml";
                 webRequest.ContentLength = buffer.Length;

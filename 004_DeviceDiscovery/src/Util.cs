@@ -512,13 +512,11 @@ namespace Device_Discovery
                     else if (line.StartsWith("Server="))
                         host = line.Remove(0, 7);
 
-                    String temp;
+                    String user = sr.ReadLine();
+                    String pass = sr.ReadLine();
 
-                    temp = sr.ReadLine();
-                    String temp2 = sr.ReadLine();
-
-                    username = temp.Remove(0, 5);
-                    password = Util.Base64_Decode(temp2.Remove(0, 9));
+                    username = user.Remove(0, 5);
+                    password = Util.Base64_Decode(pass.Remove(0, 9));
 
                 }
                 sr.Close();
@@ -526,7 +524,7 @@ namespace Device_Discovery
             }
             catch { }
 
-            Stream newStream0 = null;
+            Stream stream = null;
             System.Net.WebResponse resp = null;
             try
             {
@@ -537,14 +535,14 @@ namespace Device_Discovery
 
                 // write request
                 String strPost = "<DeviceCore><devConnectwareId>" + device_id + "</devConnectwareId></DeviceCore>";
-                byte[] byteArry1 = System.Text.Encoding.UTF8.GetBytes(strPost);
+                byte[] buffer = System.Text.Encoding.UTF8.GetBytes(strPost);
                 req.ContentType = "text/xml";
-                req.ContentLength = byteArry1.Length;
+                req.ContentLength = buffer.Length;
 
                 // Write data
-                newStream0 = req.GetRequestStream();
-                newStream0.Write(byteArry1, 0, byteArry1.Length);
-                newStream0.Close();
+                stream = req.GetRequestStream();
+                stream.Write(buffer, 0, buffer.Length);
+                stream.Close();
 
                 // get response
                 resp = req.GetResponse();
@@ -554,12 +552,12 @@ namespace Device_Discovery
                 return e.Message;
             }
             Console.WriteLine(((System.Net.HttpWebResponse)resp).StatusDescription);
-            newStream0 = resp.GetResponseStream();
-            StreamReader reader = new StreamReader(newStream0);
+            stream = resp.GetResponseStream();
+            StreamReader reader = new StreamReader(stream);
             String res = reader.ReadToEnd();
             Console.WriteLine(res);    
             reader.Close();
-            newStream0.Close();
+            stream.Close();
             resp.Close();
 
             return res;
