@@ -76,7 +76,7 @@ namespace Target_Admin
         private System.Windows.Forms.TextBox TBFTPIP;
         private System.Windows.Forms.Label label6;
         private System.Windows.Forms.GroupBox GBTransfer;
-        private System.Windows.Forms.Button BBrwoseUpload;
+        private System.Windows.Forms.Button BBrowseUpload;
         private System.Windows.Forms.TextBox TBDownload;
         private System.Windows.Forms.TextBox TBUpload;
         private System.Windows.Forms.Label label8;
@@ -158,7 +158,7 @@ namespace Target_Admin
             this.GBFTP = new System.Windows.Forms.GroupBox();
             this.GBTransfer = new System.Windows.Forms.GroupBox();
             this.BBrowseDownload = new System.Windows.Forms.Button();
-            this.BBrwoseUpload = new System.Windows.Forms.Button();
+            this.BBrowseUpload = new System.Windows.Forms.Button();
             this.TBDownload = new System.Windows.Forms.TextBox();
             this.TBUpload = new System.Windows.Forms.TextBox();
             this.label8 = new System.Windows.Forms.Label();
@@ -492,7 +492,7 @@ namespace Target_Admin
             // GBTransfer
             // 
             this.GBTransfer.Controls.Add(this.BBrowseDownload);
-            this.GBTransfer.Controls.Add(this.BBrwoseUpload);
+            this.GBTransfer.Controls.Add(this.BBrowseUpload);
             this.GBTransfer.Controls.Add(this.TBDownload);
             this.GBTransfer.Controls.Add(this.TBUpload);
             this.GBTransfer.Controls.Add(this.label8);
@@ -514,15 +514,15 @@ namespace Target_Admin
             this.BBrowseDownload.UseVisualStyleBackColor = true;
             this.BBrowseDownload.Click += new System.EventHandler(this.BBrowseDownload_Click);
             // 
-            // BBrwoseUpload
+            // BBrowseUpload
             // 
-            this.BBrwoseUpload.Location = new System.Drawing.Point(230, 35);
-            this.BBrwoseUpload.Name = "BBrwoseUpload";
-            this.BBrwoseUpload.Size = new System.Drawing.Size(58, 23);
-            this.BBrwoseUpload.TabIndex = 4;
-            this.BBrwoseUpload.Text = "Browse";
-            this.BBrwoseUpload.UseVisualStyleBackColor = true;
-            this.BBrwoseUpload.Click += new System.EventHandler(this.BBrwoseUpload_Click);
+            this.BBrowseUpload.Location = new System.Drawing.Point(230, 35);
+            this.BBrowseUpload.Name = "BBrowseUpload";
+            this.BBrowseUpload.Size = new System.Drawing.Size(58, 23);
+            this.BBrowseUpload.TabIndex = 4;
+            this.BBrowseUpload.Text = "Browse";
+            this.BBrowseUpload.UseVisualStyleBackColor = true;
+            this.BBrowseUpload.Click += new System.EventHandler(this.BBrowseUpload_Click);
             // 
             // TBDownload
             // 
@@ -2478,7 +2478,7 @@ namespace Target_Admin
         /// <summary>
         /// Browse Folder for Upload selection
         /// </summary>
-        private void BBrwoseUpload_Click(object sender, System.EventArgs e)
+        private void BBrowseUpload_Click(object sender, System.EventArgs e)
         {
             string oldstring = this.TBUpload.Text;
             // Cancelling the folder dialog leaves the field as it was.

@@ -428,7 +428,7 @@ public class TargetAdminTests
             using (Modals modals = new Modals())
             {
                 modals.Act = form => { form.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick(); return true; };
-                Ui.Click(dialog, "BBrwoseUpload");
+                Ui.Click(dialog, "BBrowseUpload");
                 Ui.Click(dialog, "BBrowseDownload");
             }
             Assert.Equal(@"C:\Upload", C<TextBox>(dialog, "TBUpload").Text);

@@ -164,9 +164,9 @@ namespace TestGPIO
             this.MaximizeBox = false;
             this.Name = "GPIO_Main";
             this.Text = "Test GPIO";
-            this.Load += new System.EventHandler(this.Form1_Load);
-            this.Closed += new System.EventHandler(this.Form1_Closed);
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.Form1_Closing);
+            this.Load += new System.EventHandler(this.GPIO_Main_Load);
+            this.Closed += new System.EventHandler(this.GPIO_Main_Closed);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.GPIO_Main_Closing);
             this.ResumeLayout(false);
 
         }
@@ -245,7 +245,7 @@ namespace TestGPIO
         /// <summary>
         /// Both "on" pictures are shown at start because both LED pins start Low.
         /// </summary>
-        private void Form1_Load(object sender, EventArgs e)
+        private void GPIO_Main_Load(object sender, EventArgs e)
         {
             led1_on.Visible = true;
             led2_on.Visible = true;
@@ -401,12 +401,12 @@ namespace TestGPIO
         /// Stops polling before the form goes away, so no tick touches the pins or controls during
         /// shutdown.
         /// </summary>
-        private void Form1_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void GPIO_Main_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             timer1.Enabled = false;
         }
 
-        private void Form1_Closed(object sender, EventArgs e)
+        private void GPIO_Main_Closed(object sender, EventArgs e)
         {
 
         }
